@@ -226,8 +226,6 @@ namespace AutoBackupProWpf
         /// </summary>
         private static long he(BackupJob h) => h.LinkedFiles > 0 ? h.SizeBytes * h.LinkedFiles / Math.Max(1, h.TotalFiles) : 0L;
 
-        private static readonly byte[] AesMagic = new byte[] { 65, 66, 80, 69 };
-
         // Confirm backup dialog — shows destination, sources, last backup, encryption status
         private async void RunBackupNowClick(object sender, RoutedEventArgs e)
         {

@@ -1,0 +1,8 @@
+namespace AutoBackupProWpf
+{
+    public class SourceItem
+    {
+        public string Path { get; set; }
+        public bool IsEnabled { get; set; }
+    }
+}
