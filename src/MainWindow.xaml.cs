@@ -199,13 +199,13 @@ namespace AutoBackupProWpf
             if (lp.Contains("desktop") || lp.Contains("เดสก์"))  return new[] { "\uE8B7", "#fbbf24" };
             return new[] { "\uE8B7", "#fbbf24" }; // all others = yellow/amber folder
         }
-        private static bool ge(SourceItem s) => s.IsEnabled;
+        private static bool IsSourceEnabled(SourceItem source) => source.IsEnabled;
         /// <summary>
         /// Null-safe. This returns false when there is no job or when its destination folder is
         /// gone.
         /// </summary>
-        private static bool gf(BackupJob h) => h != null && Directory.Exists(h.DestinationPath);
-        private void gg()
+        private static bool JobFolderExists(BackupJob job) => job != null && Directory.Exists(job.DestinationPath);
+        private void ReportHealthToGuardian()
         {
             // Reporting status is best effort. Any failure from Recall or from sending is
             // swallowed, so it never interrupts the caller.
@@ -216,15 +216,15 @@ namespace AutoBackupProWpf
             }
             catch { }
         }
-        private static long hb(BackupJob h) => h.SizeBytes;
-        private static long hc(BackupJob h) => h.TotalFiles;
-        private static long hd(BackupJob h) => h.LinkedFiles;
+        private static long JobSizeBytes(BackupJob job) => job.SizeBytes;
+        private static long JobTotalFiles(BackupJob job) => job.TotalFiles;
+        private static long JobLinkedFiles(BackupJob job) => job.LinkedFiles;
         /// <summary>
         /// Bytes in proportion to linked files: SizeBytes * LinkedFiles / TotalFiles, e.g. 1000 * 3
         /// / 10 = 300. Math.Max guards a zero file count, and zero links give 0. The multiply runs
         /// before the divide, so it keeps precision but can overflow long on very large totals.
         /// </summary>
-        private static long he(BackupJob h) => h.LinkedFiles > 0 ? h.SizeBytes * h.LinkedFiles / Math.Max(1, h.TotalFiles) : 0L;
+        private static long JobBytesSaved(BackupJob job) => job.LinkedFiles > 0 ? job.SizeBytes * job.LinkedFiles / Math.Max(1, job.TotalFiles) : 0L;
 
         // Confirm backup dialog — shows destination, sources, last backup, encryption status
         private async void RunBackupNowClick(object sender, RoutedEventArgs e)
@@ -248,7 +248,7 @@ namespace AutoBackupProWpf
             pnl.Children.Add(destGrid);
 
             // Source summary
-            var enabledSources = sources.Where(ge).ToList();
+            var enabledSources = sources.Where(IsSourceEnabled).ToList();
             var srcHeader = new TextBlock { Text = $"{T("Sources:","โฟลเดอร์สำรอง:")} {enabledSources.Count} {T("folders","โฟลเดอร์")}", Foreground = B("#94a3b8"), FontSize = 12, Margin = new Thickness(0,0,0,6) };
             pnl.Children.Add(srcHeader);
             // At most four paths are listed so the fixed-height dialog stays short. The rest are
