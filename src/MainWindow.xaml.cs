@@ -65,7 +65,7 @@ namespace AutoBackupProWpf
             // text could pick up the control's default colour and be hard to read on the themed
             // background.
             cpF.SetValue(System.Windows.Documents.TextElement.ForegroundProperty, darkFg);
-             cpF.SetBinding(ContentPresenter.ContentProperty, new System.Windows.Data.Binding("SelectionBoxItem") { RelativeSource = new System.Windows.Data.RelativeSource(System.Windows.Data.RelativeSourceMode.TemplatedParent) });
+            cpF.SetBinding(ContentPresenter.ContentProperty, new System.Windows.Data.Binding("SelectionBoxItem") { RelativeSource = new System.Windows.Data.RelativeSource(System.Windows.Data.RelativeSourceMode.TemplatedParent) });
             cpF.SetBinding(ContentPresenter.ContentTemplateProperty, new System.Windows.Data.Binding("SelectionBoxItemTemplate") { RelativeSource = new System.Windows.Data.RelativeSource(System.Windows.Data.RelativeSourceMode.TemplatedParent) });
             gridF.AppendChild(cpF);
 
@@ -74,7 +74,7 @@ namespace AutoBackupProWpf
             toggleF.Name = "ToggleButton";
             toggleF.SetValue(Grid.ColumnProperty, 1);
             toggleF.SetValue(FrameworkElement.FocusableProperty, false);
-             toggleF.SetValue(Control.BackgroundProperty, new SolidColorBrush(Colors.Transparent));
+            toggleF.SetValue(Control.BackgroundProperty, new SolidColorBrush(Colors.Transparent));
             toggleF.SetValue(Control.BorderThicknessProperty, new Thickness(0));
             toggleF.SetValue(FrameworkElement.WidthProperty, 24.0);
             // The binding is TwoWay so that clicking the toggle opens and closes the drop-down,
@@ -126,7 +126,7 @@ namespace AutoBackupProWpf
 
             // ScrollViewer wrapping ItemsPresenter — gives reliable scroll + clip
             var svF = new FrameworkElementFactory(typeof(ScrollViewer));
-             svF.SetValue(Control.BackgroundProperty, darkBg);
+            svF.SetValue(Control.BackgroundProperty, darkBg);
             // The list is capped at 220 pixels, and the scroll bar appears only when the items
             // exceed that height.
             svF.SetValue(FrameworkElement.MaxHeightProperty, 220.0);
@@ -144,13 +144,13 @@ namespace AutoBackupProWpf
 
             // ComboBoxItem style
             var ciStyle = new Style(typeof(ComboBoxItem));
-             ciStyle.Setters.Add(new Setter(Control.BackgroundProperty, darkBg));
+            ciStyle.Setters.Add(new Setter(Control.BackgroundProperty, darkBg));
             ciStyle.Setters.Add(new Setter(Control.ForegroundProperty, darkFg));
             ciStyle.Setters.Add(new Setter(Control.PaddingProperty, new Thickness(10, 5, 10, 5)));
             var hlTrigger = new Trigger { Property = ComboBoxItem.IsHighlightedProperty, Value = true };
-             // Highlighted and selected items share the accent background with white text, so
-             // hover and selection look alike in both themes.
-             hlTrigger.Setters.Add(new Setter(Control.BackgroundProperty, accentBg));
+            // Highlighted and selected items share the accent background with white text, so
+            // hover and selection look alike in both themes.
+            hlTrigger.Setters.Add(new Setter(Control.BackgroundProperty, accentBg));
             hlTrigger.Setters.Add(new Setter(Control.ForegroundProperty, new SolidColorBrush(Colors.White)));
             ciStyle.Triggers.Add(hlTrigger);
             // ComboBoxItem derives from ListBoxItem, so its IsSelected property works as the
