@@ -27,7 +27,7 @@ namespace AutoBackupProWpf
             var darkBg = _isDark ? BD("#1a2535") : BD("#f8fafc");
             var darkBorder = _isDark ? BD("#263244") : BD("#e5e7eb");
             var darkFg = Wx(); // white/black primary text
-            var accentBg = BD(_isDark ? "#0e7490" : "#0e7490");
+            var accentBg = BD("#0e7490");
 
             var tpl = new ControlTemplate(typeof(ComboBox));
             // Outer grid — layout only
@@ -286,9 +286,9 @@ namespace AutoBackupProWpf
             // ShowDialog sees it as true.
             var okBtn = Btn(T("Start Backup Now  ▶","สำรองเดี๋ยวนี้  ▶"), (_, __) => { confirmed = true; dlg.Close(); });
             okBtn.MinWidth = 180; okBtn.Height = 40;
-            var cancelBtn2 = new Button { Content = T("Cancel","ยกเลิก"), Height = 40, MinWidth = 100, Margin = new Thickness(10,0,0,0), Background = B("#071527"), Foreground = B("#94a3b8"), BorderBrush = B("#1e3a5f"), BorderThickness = new Thickness(1), Template = BtnTemplate() };
-            cancelBtn2.Click += (_,__) => dlg.Close();
-            bp.Children.Add(okBtn); bp.Children.Add(cancelBtn2);
+            var cancelBtn = new Button { Content = T("Cancel","ยกเลิก"), Height = 40, MinWidth = 100, Margin = new Thickness(10,0,0,0), Background = B("#071527"), Foreground = B("#94a3b8"), BorderBrush = B("#1e3a5f"), BorderThickness = new Thickness(1), Template = BtnTemplate() };
+            cancelBtn.Click += (_,__) => dlg.Close();
+            bp.Children.Add(okBtn); bp.Children.Add(cancelBtn);
             pnl.Children.Add(bp);
 
             dlg.Content = new Border { Background = B("#111827"), Child = new ScrollViewer { Content = pnl, VerticalScrollBarVisibility = ScrollBarVisibility.Auto } };
